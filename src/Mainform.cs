@@ -84,23 +84,23 @@ namespace PEN_Drive
 
             FileSystem = APIs.GetFileSystem(drive + ":\\");
             byte[] boot = ReadDrive(0, 512);
-            UInt32 BytesPerSector, reservedSectors, numFAT, sectorsPerFAT, totalSectors, rootSectors = 0, rootCluster = 0;
+            UInt32 bytesPerSector, reservedSectors, numFAT, sectorsPerFAT, totalSectors, rootSectors = 0, rootCluster = 0;
             if (FileSystem == "FAT")
             {
                 FATBootSector16 bs = ToStructure<FATBootSector16>(boot, 0);
-                BytesPerSector = bs.BytesPerSector;
-                ClusterSize = bs.SectorsPerCluster * BytesPerSector;
+                bytesPerSector = bs.BytesPerSector;
+                ClusterSize = bs.SectorsPerCluster * bytesPerSector;
                 reservedSectors = bs.ReservedSectors;
                 numFAT = bs.NumFAT;
                 sectorsPerFAT = bs.SectorsPerFAT16;
                 totalSectors = bs.TotalSectors16 != 0 ? bs.TotalSectors16 : bs.TotalSectors32;
-                rootSectors = ((UInt32)bs.RootDirectoryEntries * 32 + BytesPerSector - 1) / BytesPerSector;
+                rootSectors = ((UInt32)bs.RootDirectoryEntries * 32 + bytesPerSector - 1) / bytesPerSector;
             }
             else if (FileSystem == "FAT32")
             {
                 FATBootSector32 bs = ToStructure<FATBootSector32>(boot, 0);
-                BytesPerSector = bs.BytesPerSector;
-                ClusterSize = bs.SectorsPerCluster * BytesPerSector;
+                bytesPerSector = bs.BytesPerSector;
+                ClusterSize = bs.SectorsPerCluster * bytesPerSector;
                 reservedSectors = bs.ReservedSectors;
                 numFAT = bs.NumFAT;
                 sectorsPerFAT = bs.SectorsPerFAT32;
@@ -113,13 +113,13 @@ namespace PEN_Drive
                 return "The drive " + drive + ": has no FAT16 or FAT32 file system.";
             }
 
-            UInt64 fatStart = (UInt64)reservedSectors * BytesPerSector;
-            RootStart = fatStart + (UInt64)numFAT * sectorsPerFAT * BytesPerSector;
-            RootSize = rootSectors * BytesPerSector;
+            UInt64 fatStart = (UInt64)reservedSectors * bytesPerSector;
+            RootStart = fatStart + (UInt64)numFAT * sectorsPerFAT * bytesPerSector;
+            RootSize = rootSectors * bytesPerSector;
             DataStart = RootStart + RootSize;
-            ClusterCount = (totalSectors - reservedSectors - numFAT * sectorsPerFAT - rootSectors) / (ClusterSize / BytesPerSector);
-            FAT = ReadDrive(fatStart, sectorsPerFAT * BytesPerSector);
-            Array.Resize(ref FAT, FAT.Length + 2);
+            ClusterCount = (totalSectors - reservedSectors - numFAT * sectorsPerFAT - rootSectors) / (ClusterSize / bytesPerSector);
+            FAT = ReadDrive(fatStart, sectorsPerFAT * bytesPerSector);
+            Array.Resize(ref FAT, FAT.Length + 2); // FAT16's last entry is read through the 32-bit view too
             Drive = drive;
 
             ITreeNode root = new ITreeNode(rootCluster, drive + ":", 0);

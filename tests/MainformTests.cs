@@ -95,8 +95,9 @@ public class MainformTests : IDisposable
         Registration.IsExiting = true;
         try
         {
-            form.listView1.Items[0].Selected = true;
+            Item("NOTE.TXT").Selected = true;
             Assert.Equal(0, form.RecoverFiles(dir));
+            Assert.False(File.Exists(Path.Combine(dir, "NOTE.TXT")));
         }
         finally
         {
