@@ -179,6 +179,13 @@ namespace PEN_Drive
             }
         }
 
+        // While a scan or recovery runs, the loops let the window answer (DoEvents) but take no new work from it.
+        void SetBusy(bool busy)
+        {
+            Registration.IsBusy = busy;
+            pnlTop.Enabled = treeView1.Enabled = listView1.Enabled = !busy;
+        }
+
         UInt32 StartCluster(ShortFileName entry)
         {
             return FileSystem == "FAT32" ? (UInt32)entry.StartClusterNumberH << 16 | entry.StartClusterNumberL : entry.StartClusterNumberL;
@@ -187,7 +194,7 @@ namespace PEN_Drive
         // Reads a node's folder: its sub-folders go under the node the first time, its files into the list when asked.
         internal void ReadFolder(ITreeNode node, bool showFiles)
         {
-            Registration.IsBusy = true;
+            SetBusy(true);
             if (showFiles)
                 listView1.Items.Clear();
             UInt32 cluster = node.GetNodeCluterNumber();
@@ -225,7 +232,7 @@ namespace PEN_Drive
                     break;
             }
             node.Traced = true;
-            Registration.IsBusy = false;
+            SetBusy(false);
         }
 
         static String LongNamePart(LongFileName part)
@@ -301,7 +308,7 @@ namespace PEN_Drive
         internal int RecoverFiles(String destination)
         {
             int recovered = 0;
-            Registration.IsBusy = true;
+            SetBusy(true);
             foreach (ListViewItem item in listView1.SelectedItems)
             {
                 if (Registration.IsExiting)
@@ -320,7 +327,7 @@ namespace PEN_Drive
                 if (left == 0)
                     recovered++;
             }
-            Registration.IsBusy = false;
+            SetBusy(false);
             return recovered;
         }
 
