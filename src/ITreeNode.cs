@@ -30,7 +30,7 @@ namespace PEN_Drive
             SelectedImageIndex = SelectedIndex; 
         }
 
-        public UInt32 GetNodeCluterNumber()
+        public UInt32 GetNodeClusterNumber()
         {
             return ClusterNumber;
         }

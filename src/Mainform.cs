@@ -197,7 +197,7 @@ namespace PEN_Drive
             SetBusy(true);
             if (showFiles)
                 listView1.Items.Clear();
-            UInt32 cluster = node.GetNodeCluterNumber();
+            UInt32 cluster = node.GetNodeClusterNumber();
             IEnumerable<byte[]> blocks = FileSystem == "FAT" && cluster == 0 ? new byte[][] { ReadDrive(RootStart, RootSize) } : Clusters(cluster, ClusterCount);
             String longName = "";
             foreach (byte[] block in blocks)

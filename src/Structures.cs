@@ -154,7 +154,7 @@ namespace PEN_Drive
             public UInt16 Reserved;
             public UInt16 CreatedTime;
             public UInt16 CreatedDate;
-            public UInt16 LastAccesDate;
+            public UInt16 LastAccessDate;
             public UInt16 StartClusterNumberH;
             public UInt16 LastModifyTime;
             public UInt16 LastModifyDate;
