@@ -32,16 +32,16 @@ namespace PEN_Drive
 
         //Returning the file system format from the system
         [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        internal extern static bool GetVolumeInformation(string Volume, StringBuilder VolumeName, UInt32 VolumeNameSize, out UInt32 SerialNumber, out UInt32 SerialNumberLength, out UInt32 Flags, StringBuilder FileSystem, UInt32 FileSystem_size);
+        internal extern static bool GetVolumeInformation(string Volume, StringBuilder VolumeName, UInt32 VolumeNameSize, out UInt32 SerialNumber, out UInt32 MaximumComponentLength, out UInt32 Flags, StringBuilder FileSystem, UInt32 FileSystem_size);
               
         
         public static string GetFileSystem(String logicaldrive)
         {
             uint serial, maxnamelen, flags;
-            StringBuilder sysname = new StringBuilder(256);
+            StringBuilder volumename = new StringBuilder(256);
             StringBuilder fsname = new StringBuilder(256);
             
-            if (GetVolumeInformation(logicaldrive, sysname, (uint)(sysname.Capacity-1), out serial,out maxnamelen,out flags,fsname, (uint)(fsname.Capacity-1)))
+            if (GetVolumeInformation(logicaldrive, volumename, (uint)(volumename.Capacity-1), out serial,out maxnamelen,out flags,fsname, (uint)(fsname.Capacity-1)))
                 return fsname.ToString();
             else
                 return "";
